@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
 using System.Deployment.Application;
-using MayBE.Utilities.Registry;
 
 namespace x10status
 {
