@@ -289,6 +289,7 @@ namespace x10status {
             foreach(CameraPort p in CameraPort.GetPorts()) {
                 CameraPort p2 = p;                               // Use duplicate so we don't
                 if(!p2.Display) continue;                       // mess up the real thing.
+                if(tn == Thumbnails.Length) break;              // The strip has eight slots.
                 // The camera in the main view shows port 8 in its slot instead of a second copy of
                 // itself.
                 if(p2 == cam) p2 = CameraPort.GetPort(8);
