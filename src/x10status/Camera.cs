@@ -308,8 +308,15 @@ namespace x10status {
         }
 
         private void mjpeg_ThumbEvent(Bitmap bitmap, object state) {
+            if(InvokeRequired) {
+                this.Invoke(new Mjpeg.ImageHandler(mjpeg_ThumbEvent), bitmap, state);
+                return;
+            }
             int tn = (int)state;
+            Image old = Thumbnails[tn].Image;
             Thumbnails[tn].Image = bitmap.GetThumbnailImage(88, 72, null, IntPtr.Zero);
+            if(old != null) old.Dispose();
+            bitmap.Dispose();
         }
 
         /// <summary>
@@ -341,8 +348,14 @@ namespace x10status {
         }
 
         private void mjpeg_ImageEvent(Bitmap bitmap, object state) {
+            if(InvokeRequired) {
+                this.Invoke(new Mjpeg.ImageHandler(mjpeg_ImageEvent), bitmap, state);
+                return;
+            }
             if(PleaseWait.Visible) hideMessage(true);
+            Image old = cameraBox.Image;
             cameraBox.Image = bitmap;
+            if(old != null) old.Dispose();
         }
 
         private delegate void hide();

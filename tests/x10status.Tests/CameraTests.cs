@@ -17,6 +17,9 @@ namespace x10status.Tests
         public void CameraShowsItsStreamAndThumbnailsAndSwitchesOnAClick()
         {
             bool closed = false;
+            // As under a debugger on Windows, a control touched off its own thread throws, and that
+            // ends the stream that touched it.
+            Control.CheckForIllegalCrossThreadCalls = true;
             Camera camera = new Camera("front", () => closed = true, new Point(10, 10));
             camera.Show();
             PictureBox main = (PictureBox)camera.Controls["cameraBox"];
@@ -24,12 +27,15 @@ namespace x10status.Tests
             Assert.True(Ui.PumpUntil(() => main.Image != null && !wait.Visible));
             PictureBox[] thumbnails = Enumerable.Range(1, 8).Select(i => (PictureBox)camera.Controls["Thumbnail" + i]).ToArray();
             Assert.True(Ui.PumpUntil(() => thumbnails.All(t => t.Image != null)));
+            Image[] shown = thumbnails.Select(t => t.Image).Concat(new[] { main.Image }).ToArray();
+            Assert.True(Ui.PumpUntil(() => thumbnails.Concat(new[] { main }).Select((box, i) => box.Image != shown[i]).All(changed => changed)));
 
             // The second slot holds the second camera marked Display, "rear".
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(thumbnails[1], new object[] { EventArgs.Empty });
             Assert.Equal("rear", camera.CurrentCamera);
             camera.Close();
             Assert.True(closed);
+            Control.CheckForIllegalCrossThreadCalls = false;
         }
 
         /// <summary>
