@@ -27,8 +27,9 @@ namespace x10status.Tests
             Assert.True(Ui.PumpUntil(() => main.Image != null && !wait.Visible));
             PictureBox[] thumbnails = Enumerable.Range(1, 8).Select(i => (PictureBox)camera.Controls["Thumbnail" + i]).ToArray();
             Assert.True(Ui.PumpUntil(() => thumbnails.All(t => t.Image != null)));
-            Image[] shown = thumbnails.Select(t => t.Image).Concat(new[] { main.Image }).ToArray();
-            Assert.True(Ui.PumpUntil(() => thumbnails.Concat(new[] { main }).Select((box, i) => box.Image != shown[i]).All(changed => changed)));
+            PictureBox[] boxes = thumbnails.Concat(new[] { main }).ToArray();
+            Image[] shown = boxes.Select(box => box.Image).ToArray();
+            Assert.True(Ui.PumpUntil(() => boxes.Select((box, i) => box.Image != shown[i]).All(changed => changed)));
 
             // The second slot holds the second camera marked Display, "rear".
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(thumbnails[1], new object[] { EventArgs.Empty });
