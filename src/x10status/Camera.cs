@@ -314,7 +314,7 @@ namespace x10status {
             }
             int tn = (int)state;
             Image old = Thumbnails[tn].Image;
-            Thumbnails[tn].Image = bitmap.GetThumbnailImage(88, 72, null, IntPtr.Zero);
+            Thumbnails[tn].Image = bitmap.GetThumbnailImage(thumbSize.Width, thumbSize.Height, null, IntPtr.Zero);
             if(old != null) old.Dispose();
             bitmap.Dispose();
         }
@@ -390,7 +390,7 @@ namespace x10status {
 
         private void Thumbnail_DoubleClick(object sender, EventArgs e) {
             for(int i = 0; i < Thumbnails.Length; i++) {
-                if((PictureBox)sender == Thumbnails[i]) {
+                if(sender == Thumbnails[i]) {
                     CurrentCamera = ThumbNames[i];
                     return;
                 }
