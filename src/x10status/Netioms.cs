@@ -116,11 +116,10 @@ namespace x10status {
 		}
 		private delegate void DoStatus(NetiomStatus[] netioms);
 		private void stat_OnData(object sender, StatusEventArgs e) {
-			DoStatus ds = new DoStatus(doStatus);
 			if (this.IsHandleCreated) {
 				// The status event may come from a worker thread, so the grid is only updated on
 				// the UI thread, and only once a handle exists to marshal to.
-				this.Invoke(ds, new Object[] { e.Netioms });
+				this.Invoke(new DoStatus(doStatus), new Object[] { e.Netioms });
 			}
 		}
 		private void doStatus(NetiomStatus[] netioms) {

@@ -27,8 +27,7 @@ namespace x10status
             for( int i = 0; i < info.Length; i++ ) {
                 bool state = (bool)RoomGrid.Rows[i].Cells["Occupied"].Value;
                 if( state != info[i].On ) {
-                    Command rm = new Command(( string )RoomGrid.Rows[i].Cells["Room"].Value, state);
-                    rm.Send();
+                    new Command(( string )RoomGrid.Rows[i].Cells["Room"].Value, state).Send();
                 }
             }
             Close();
